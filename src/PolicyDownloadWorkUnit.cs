@@ -38,7 +38,7 @@ namespace Torritix.Remediation.Agent.Plugin.Policy
         /// <summary>
         /// Performs the policy downloading.
         /// </summary>
-        public bool PerformProcessing()
+        public override bool PerformProcessing()
         {
             Log.Debug(String.Format("[{0}] {1} - Begin", InstanceName, nameof(PerformProcessing)));
 

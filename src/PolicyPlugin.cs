@@ -20,6 +20,7 @@ using Torritix.Remediation.Agent.Plugin.Policy.RestDataModel;
 using Torritix.Remediation.Agent.Common.Resources;
 using Torritix.Remediation.Agent.Common.DataModels;
 using Newtonsoft.Json.Linq;
+using RestSharp;
 
 namespace Torritix.Remediation.Agent.Plugin.Policy
 {
