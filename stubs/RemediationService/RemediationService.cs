@@ -63,7 +63,15 @@ namespace Torritix.Remediation.Service
                 {
                     return;
                 }
-                Answer(context);
+                try
+                {
+                    Answer(context);
+                }
+                catch (Exception ex)
+                {
+                    // The listener may have answered the request itself, e.g. 411 for a body without a length.
+                    Console.WriteLine($"{context.Request.HttpMethod} {context.Request.Url.AbsolutePath} -> not answered: {ex.Message}");
+                }
             }
         }
 
