@@ -23,9 +23,19 @@ namespace Tests
         private static readonly string[] Ids = Program.PolicyReceiverIds;
         private readonly string _serviceUrl = FreeLoopbackUrl();
 
+        private static PolicyReceiverPlugin Receiver(Agent agent, string id)
+        {
+            return (PolicyReceiverPlugin)agent.FindPluginById(id);
+        }
+
         private static string PolicyOf(Agent agent, string id)
         {
-            return ((PolicyReceiverPlugin)agent.FindPluginById(id)).Policy.Policy;
+            return Receiver(agent, id).Policy.Policy;
+        }
+
+        private static uint ScheduledMinutes(Agent agent)
+        {
+            return ((ExecutionManagerPlugin)agent.FindPluginByType(typeof(IExecutionManager))).RemediationTreeDownloadMinutes;
         }
 
         /// <summary>
@@ -38,7 +48,7 @@ namespace Tests
             agent.NotifyDeviceRegistration();
             try
             {
-                WaitFor(() => Ids.All(id => ((PolicyReceiverPlugin)agent.FindPluginById(id)).Policy != null));
+                WaitFor(() => Ids.All(id => Receiver(agent, id).Policy != null));
             }
             finally
             {
@@ -65,7 +75,7 @@ namespace Tests
             Assert.Equal("{\"Enabled\": true, \"ScanIntervalMinutes\": 60}", PolicyOf(agent, Ids[0]));
             Assert.Equal("{\"Enabled\": true, \"MaxRetries\": 3}", PolicyOf(agent, Ids[1]));
             Assert.Equal("{\"Enabled\": false}", PolicyOf(agent, Ids[2]));
-            Assert.Equal(30u, ((ExecutionManagerPlugin)agent.FindPluginByType(typeof(IExecutionManager))).RemediationTreeDownloadMinutes);
+            Assert.Equal(30u, ScheduledMinutes(agent));
 
             string policyFile = Directory.GetFiles(Path.Combine(DataDirectory, Resources.PolicyDirectoryName),
                 Resources.PolicyFilePrefix + "*" + Resources.PolicyFileExtension).Single();
@@ -105,7 +115,7 @@ namespace Tests
             Agent agent = RunAndRegister();
 
             Assert.Equal("{\"Enabled\": true, \"ScanIntervalMinutes\": 60}", PolicyOf(agent, Ids[0]));
-            Assert.Equal(30u, ((ExecutionManagerPlugin)agent.FindPluginByType(typeof(IExecutionManager))).RemediationTreeDownloadMinutes);
+            Assert.Equal(30u, ScheduledMinutes(agent));
         }
     }
 }

@@ -17,6 +17,7 @@ namespace Torritix.Remediation.Agent.Common.Utilities
 
         private readonly string _folder;
         private readonly string _dbName;
+        private readonly string _backupName;
         private readonly string _owner;
         private readonly ILog _log;
         private readonly ISQLiteDbMgrFactory _dbMgrFactory;
@@ -28,6 +29,7 @@ namespace Torritix.Remediation.Agent.Common.Utilities
         {
             _folder = folder;
             _dbName = dbName;
+            _backupName = dbName + BackupSuffix;
             _owner = owner;
             _log = log;
             _dbMgrFactory = dbMgrFactory;
@@ -51,13 +53,13 @@ namespace Torritix.Remediation.Agent.Common.Utilities
         /// <returns>True when the database was put back.</returns>
         public bool RecoverDatabase()
         {
-            if (!File.Exists(DbPath(_dbName + BackupSuffix)) || !IsSound(_dbName + BackupSuffix))
+            if (!File.Exists(DbPath(_backupName)) || !IsSound(_backupName))
             {
                 _log.Warning($"{_owner} {nameof(RecoverDatabase)} - no sound backup of {_dbName}.");
                 return false;
             }
 
-            File.Copy(DbPath(_dbName + BackupSuffix), DbPath(_dbName), true);
+            File.Copy(DbPath(_backupName), DbPath(_dbName), true);
             _log.Info($"{_owner} {nameof(RecoverDatabase)} - {_dbName} put back from its backup.");
             return true;
         }
@@ -72,7 +74,7 @@ namespace Torritix.Remediation.Agent.Common.Utilities
                     return;
                 }
 
-                File.Copy(DbPath(_dbName), DbPath(_dbName + BackupSuffix), true);
+                File.Copy(DbPath(_dbName), DbPath(_backupName), true);
                 _log.Trace($"{_owner} {nameof(TakeBackup)} - {_dbName} backed up.");
             }
             catch (Exception ex)
