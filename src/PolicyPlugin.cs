@@ -443,10 +443,11 @@ namespace Torritix.Remediation.Agent.Plugin.Policy
         {
             _log.Info("ProcessPolicyDownloadResponseContent - Policy download completed");
 
-            // This only logs a warning; processing still continues.
+            // A response arriving while the plugin stops is dropped: nothing is parsed, saved or distributed.
             if (_tokenSource.Token.IsCancellationRequested)
             {
                 _log.Warning("ProcessPolicyDownloadResponseContent - Cancellation of processing has been requested. Aborting work unit processing...");
+                return;
             }
 
             // An empty or whitespace body leaves the current policies and caches untouched.
