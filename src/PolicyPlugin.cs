@@ -392,20 +392,20 @@ namespace Torritix.Remediation.Agent.Plugin.Policy
                 }
 
                 // Add default policy if the plugin did not return the policy.
-                for (int num = 0; num < newPolicies.PluginPolicies.Count; num++)
+                for (int index = 0; index < newPolicies.PluginPolicies.Count; index++)
                 {
-                    responsePluginIds.Add(newPolicies.PluginPolicies[num].PluginId);
+                    responsePluginIds.Add(newPolicies.PluginPolicies[index].PluginId);
                 }
 
                 // Every requested plugin missing from the response gets a disabled policy, so each
                 // requested plugin ends up with exactly one entry. For example, three plugins
                 // requested and one returned adds two disabled entries.
-                foreach (var pluginId in request.PluginRequests.Where(x => !responsePluginIds.Contains(x.PluginId)).ToList())
+                foreach (var pluginRequest in request.PluginRequests.Where(x => !responsePluginIds.Contains(x.PluginId)).ToList())
                 {
-                    _log.Error("CheckPolicySchemaInServerResponse - no policy received from the server for plugin id : " + pluginId.PluginId);
+                    _log.Error("CheckPolicySchemaInServerResponse - no policy received from the server for plugin id : " + pluginRequest.PluginId);
                     newPolicies.PluginPolicies.Add(new PluginPolicy()
                     {
-                        PluginId = pluginId.PluginId,
+                        PluginId = pluginRequest.PluginId,
                         Iteration = 1,
                         Policy = "{\"Enabled\": false}",
                         Version = PluginVersion
