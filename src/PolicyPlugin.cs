@@ -704,8 +704,8 @@ namespace Torritix.Remediation.Agent.Plugin.Policy
                 }
 
                 // Create a file name for the file you want to create.
-                string fileName = $"{String.Format(_policyFilePrefix + DateTime.Now.ToString("yyyy-MM-ddTHH-mm-ss",
-                    CultureInfo.InvariantCulture) + _policyFileExtension)}";
+                string fileName = _policyFilePrefix + DateTime.Now.ToString("yyyy-MM-ddTHH-mm-ss",
+                    CultureInfo.InvariantCulture) + _policyFileExtension;
 
                 // The file name is timestamped to the second. Two saves within the same second
                 // target the same file, and the later one overwrites it.
@@ -729,7 +729,7 @@ namespace Torritix.Remediation.Agent.Plugin.Policy
         public void NotifyToDownloadExecutionTree()
         {
             // 1800 seconds is passed on as TotalMinutes, which is 30.
-            var remediationTreeRefreshInterval = TimeSpan.FromSeconds((double)1800);
+            var remediationTreeRefreshInterval = TimeSpan.FromSeconds(1800);
             var foundPlugin = _agent.FindPluginByType(typeof(IExecutionManager));
             if (foundPlugin != null)
             {
